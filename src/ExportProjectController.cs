@@ -5,7 +5,7 @@ using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
 using ZENDARIX.Project.UtilsTwo;
 using Ralrolix.OS.Dtos;
 using Ralrolix.OS.Dtos.ExportProjectDto;
-using Ralrolix.OS.WebApi.Template_Models.Template_ProjectDetails;
+using static Ralrolix.OS.WebApi.Template_Models.Template_ProjectDetails;
 using static Ralrolix.OS.WebApi.Template_Models.Template_ProjectDetails.Sheet1;
 using Microsoft.AspNetCore.Mvc;
 using SqlSugar;

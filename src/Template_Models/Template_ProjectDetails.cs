@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using HH.Project.Utils.ExportExcel.ExportExcelCore;
-using HH.Project.Utils.ExportExcel.ExportExcelModels;
+using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
+using ZENDARIX.Project.Utils.ExportExcel.ExportExcelModels;
 
 namespace Ralrolix.OS.WebApi.Template_Models
 {

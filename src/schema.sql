@@ -1,0 +1,21 @@
+-- 销售 CRM 后端用到的表（SQLite）
+CREATE TABLE OR_Person (Id INTEGER PRIMARY KEY, Name TEXT, PsnNum TEXT, LeaveDate DATETIME, IdSuperior INTEGER);
+CREATE TABLE OR_PersonExtension (UserId TEXT, SalesArea TEXT);
+CREATE TABLE AC_SysUsers (Id INTEGER PRIMARY KEY, UserName TEXT);
+CREATE TABLE AC_SysRoles (Id INTEGER PRIMARY KEY, Name TEXT, RoleGroup TEXT, BuName TEXT);
+CREATE TABLE REF_User_Roles (IdSysUsers INTEGER, IdSysRoles INTEGER);
+CREATE TABLE BA_SysArea (Id INTEGER PRIMARY KEY, Name TEXT, LevelType INTEGER, MergerName TEXT);
+CREATE TABLE BA_SysEnType (Id INTEGER PRIMARY KEY, Name TEXT, Describe TEXT);
+CREATE TABLE CUS_Customer (Id INTEGER PRIMARY KEY, CompanyName TEXT, City INTEGER, SalesRepresentativer INTEGER, CustomerTypeId INTEGER, IdCreater INTEGER, CreateTime DATETIME);
+CREATE TABLE CUS_Contacts (Id INTEGER PRIMARY KEY, Name TEXT, MobilePhone TEXT);
+CREATE TABLE SFA_Industry (Id INTEGER PRIMARY KEY, IndustryName TEXT);
+CREATE TABLE PR_Project (Id INTEGER PRIMARY KEY, ProjectName TEXT, BuId INTEGER, IdTerminalCustomer INTEGER, IdTerminalLevel TEXT, IdDealerStr TEXT, IdProjectPersonStr TEXT, IdStage INTEGER, IdProjectType INTEGER, IdCooperateType INTEGER, TargetAmount NUMERIC, Possibility NUMERIC, KeyDemand TEXT, KeyFactor TEXT, SuccessCause TEXT, PauseCause TEXT, FailCause TEXT);
+CREATE TABLE PR_ProjectHistory (Id INTEGER PRIMARY KEY, IdProject INTEGER, ProjectName TEXT, BuId INTEGER, IdTerminalCustomer INTEGER, IdTerminalLevel TEXT, IdDealerStr TEXT, IdProjectPersonStr TEXT, IdStage INTEGER, IdProjectType INTEGER, IdCooperateType INTEGER, TargetAmount NUMERIC, Possibility NUMERIC, KeyDemand TEXT, KeyFactor TEXT, SuccessCause TEXT, PauseCause TEXT, FailCause TEXT);
+CREATE TABLE PR_ProjectContacts (IdProject INTEGER, IdContacts INTEGER, IdContactsFunction INTEGER);
+CREATE TABLE PR_ProjectContactsHistory (IdProjectHistory INTEGER, IdContacts INTEGER, IdContactsFunction INTEGER);
+CREATE TABLE PR_ProjectProgressChart (IdProject INTEGER, IdPerson INTEGER, Date TEXT, Task TEXT, FinishNumber NUMERIC, Memo TEXT);
+CREATE TABLE PR_ProjectProgressChartHistory (IdProjectHistory INTEGER, IdPerson INTEGER, Date TEXT, Task TEXT, FinishNumber NUMERIC, Memo TEXT);
+CREATE TABLE PR_ProjectTask (IdProject INTEGER, IdStage INTEGER, IdTask INTEGER, IsFinish INTEGER, Memo TEXT);
+CREATE TABLE DV_StageTask (Id INTEGER PRIMARY KEY, BuId INTEGER, IdType INTEGER, IdStage INTEGER, Task TEXT);
+CREATE TABLE DV_VisitStage (Id INTEGER PRIMARY KEY, Name TEXT);
+CREATE TABLE DV_DayVisitRecord (IdProject INTEGER, IdVisitStage INTEGER, IdVisitType INTEGER, VisitState INTEGER, VisitTime TEXT, VisitResult TEXT, OrderAmount NUMERIC, Creater TEXT, IdCreater INTEGER, Memo TEXT);
