@@ -100,11 +100,10 @@ namespace Ralrolix.OS.WebApi.Template_Models
             {
                 foreach (var i in Lists)
                 {
-                    // taskName and memo2 must not be null, because their Length is read before the
-                    // blank check below.
+                    // A null taskName or memo2 counts as length 0, so the blank check below still runs.
                     List<int> lengs = new List<int>();
-                    lengs.Add(i.taskName.Length);
-                    lengs.Add(i.memo2.Length);
+                    lengs.Add(i.taskName?.Length ?? 0);
+                    lengs.Add(i.memo2?.Length ?? 0);
                     // This is the largest length, because the list always holds two entries here.
                     int maxLeng = lengs.OrderByDescending(o => o).FirstOrDefault();
                     // Height is 13 per started block of 10 characters of the longest field, so 25
@@ -130,12 +129,11 @@ namespace Ralrolix.OS.WebApi.Template_Models
             {
                 foreach (var i in Lists)
                 {
-                    // personName, task and memo3 must not be null, because their Length is read
-                    // here.
+                    // A null personName, task or memo3 counts as length 0.
                     List<int> lengs = new List<int>();
-                    lengs.Add(i.personName.Length);
-                    lengs.Add(i.task.Length);
-                    lengs.Add(i.memo3.Length);
+                    lengs.Add(i.personName?.Length ?? 0);
+                    lengs.Add(i.task?.Length ?? 0);
+                    lengs.Add(i.memo3?.Length ?? 0);
                     int maxLeng = lengs.OrderByDescending(o => o).FirstOrDefault();
                     // Same sizing rule as the task list: 13 per 10 characters of the longest of
                     // these three fields, plus one line.
@@ -155,12 +153,11 @@ namespace Ralrolix.OS.WebApi.Template_Models
             {
                 foreach (var i in Lists)
                 {
-                    // personName4, customerName and visitSummary must not be null, because their
-                    // Length is read here.
+                    // A null personName4, customerName or visitSummary counts as length 0.
                     List<int> lengs = new List<int>();
-                    lengs.Add(i.personName4.Length);
-                    lengs.Add(i.customerName.Length);
-                    lengs.Add(i.visitSummary.Length);
+                    lengs.Add(i.personName4?.Length ?? 0);
+                    lengs.Add(i.customerName?.Length ?? 0);
+                    lengs.Add(i.visitSummary?.Length ?? 0);
                     int maxLeng = lengs.OrderByDescending(o => o).FirstOrDefault();
                     int VarHeight = ((maxLeng / 10) + 1) * 13;
                     RangeStyleSetting rangeStyleSetting = new RangeStyleSetting
