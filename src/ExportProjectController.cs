@@ -15,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ralrolix.AppBase.Filters;
+using Ralrolix.AppBase.Dtos.ResDtos;
 
 namespace Ralrolix.OS.WebApi
 {
@@ -223,6 +224,14 @@ namespace Ralrolix.OS.WebApi
 
                 var fullFileNameXLS2 = pathIm + "/" + localFileName + ".pdf";
                 var convertResult = ToPDF.XLSConvertToPDF_New(fullFileNameXLS, fullFileNameXLS2);
+                if (convertResult == "true")
+                {
+                    System.IO.File.Delete(fullFileNameXLS);
+                }
+                else
+                {
+                    throw new Exception(convertResult);
+                }
 
                 var pdfFile = ToPDF.File_to_MemoryStream(fullFileNameXLS2);
                 System.IO.File.Delete(fullFileNameXLS2);
@@ -235,7 +244,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, "项目详情_导出 id:");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
         }
 
@@ -435,6 +444,10 @@ namespace Ralrolix.OS.WebApi
                 {
                     System.IO.File.Delete(fullFileNameXLS);
                 }
+                else
+                {
+                    throw new Exception(convertResult);
+                }
 
                 var pdfFile = ToPDF.File_to_MemoryStream(fullFileNameXLS2);
                 System.IO.File.Delete(fullFileNameXLS2);
@@ -447,15 +460,18 @@ namespace Ralrolix.OS.WebApi
             catch (Exception e)
             {
                 LogHelper.WriteLog(e.Message, "项目详情_导出 id:");
-                return e.Message;
+                return ResultData.Fail(e.Message);
             }
         }
 
+        /// <summary>
+        /// 可作本地文件名的名称，加上唯一后缀，同时导出同一项目时文件互不覆盖
+        /// </summary>
         private static string ToLocalFileName(string name)
         {
             var invalid = Path.GetInvalidFileNameChars();
             var chars = (name ?? "").Select(c => invalid.Contains(c) || c == '/' || c == '\\' ? '_' : c).ToArray();
-            return new string(chars);
+            return new string(chars) + "_" + Guid.NewGuid().ToString("N");
         }
 
     }

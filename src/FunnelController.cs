@@ -96,7 +96,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception ex)
             {
                 LogHelper.WriteLog(ex.Message, "漏斗事业部下拉");
-                return ex.Message;
+                return ResultData.Fail(ex.Message);
             }
         }
 
@@ -131,7 +131,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception ex)
             {
                 LogHelper.WriteLog(ex.Message, "漏斗员工下拉列表");
-                return ex.Message;
+                return ResultData.Fail(ex.Message);
             } 
         }
         /// <summary>
@@ -177,7 +177,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception ex)
             {
                 LogHelper.WriteLog(ex.Message, "人员销售地图用角色");
-                return ex.Message;
+                return ResultData.Fail(ex.Message);
             }
         }
         /// <summary>
@@ -301,7 +301,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception ex)
             {
                 LogHelper.WriteLog(ex.Message, "漏斗事业部下拉");
-                return ex.Message;
+                return ResultData.Fail(ex.Message);
             }
         }
 
@@ -404,7 +404,7 @@ namespace Ralrolix.OS.WebApi
             catch (Exception ex)
             {
                 LogHelper.WriteLog(ex.Message, "漏斗事业部下拉");
-                return ex.Message;
+                return ResultData.Fail(ex.Message);
             }
         }
     }

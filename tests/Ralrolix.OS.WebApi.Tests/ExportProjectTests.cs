@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Mvc;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
+using Ralrolix.AppBase.Dtos.ResDtos;
 using Xunit;
 using ZENDARIX.Project.Utils.ExportExcel.ExportExcelCore;
 using static Ralrolix.OS.WebApi.Template_Models.Template_ProjectDetails;
@@ -42,10 +45,13 @@ namespace Ralrolix.OS.WebApi.Tests
                 .Insert("PR_ProjectContactsHistory", new { IdProjectHistory = 7, IdContacts = 1, IdContactsFunction = 60 })
                 .Insert("DV_StageTask", new { Id = 1, BuId = 10, IdType = 50, IdStage = 1, Task = "拜访院长" })
                 .Insert("DV_StageTask", new { Id = 2, BuId = 10, IdType = 50, IdStage = 1, Task = "提交方案" })
+                .Insert("DV_StageTask", new { Id = 3, BuId = 10, IdType = 50, IdStage = 1 })
                 .Insert("PR_ProjectTask", new { IdProject = 1, IdStage = 1, IdTask = 1, IsFinish = 1, Memo = "已完成" })
                 .Insert("PR_ProjectProgressChart", new { IdProject = 1, IdPerson = 3, Date = "2026-03-01", Task = "需求调研", FinishNumber = 50, Memo = "进展顺利" })
+                .Insert("PR_ProjectProgressChart", new { IdProject = 1, IdPerson = 9, Date = "2026-03-02", Task = "方案评审", FinishNumber = 80 })
                 .Insert("PR_ProjectProgressChartHistory", new { IdProjectHistory = 7, IdPerson = 4, Date = "2026-02-01", Task = "初步接触", FinishNumber = 10, Memo = "历史进度" })
-                .Insert("DV_DayVisitRecord", new { IdProject = 1, IdVisitStage = 1, VisitTime = "2026-03-05", Creater = "销售甲", Memo = "初次拜访" });
+                .Insert("DV_DayVisitRecord", new { IdProject = 1, IdVisitStage = 1, VisitTime = "2026-03-05", Creater = "销售甲", Memo = "初次拜访" })
+                .Insert("DV_DayVisitRecord", new { IdProject = 1, IdVisitStage = 1, VisitTime = "2026-03-06" });
         }
 
         private static List<string> Rows(ISheet sheet)
@@ -56,40 +62,51 @@ namespace Ralrolix.OS.WebApi.Tests
                 .ToList();
         }
 
-        private static byte[] Pdf(object result, string fileName)
+        /// <summary>
+        /// PDF 的文字按版面逐行读出（pdftotext -layout），同一行的单元格以“|”连接
+        /// </summary>
+        private static List<string> Pdf(object result, string fileName)
         {
             var file = Assert.IsType<FileStreamResult>(result);
             Assert.Equal(fileName, file.FileDownloadName);
-            var bytes = ((MemoryStream)file.FileStream).ToArray();
-            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
-            return bytes;
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllBytes(path, ((MemoryStream)file.FileStream).ToArray());
+            var startInfo = new ProcessStartInfo("pdftotext") { RedirectStandardOutput = true };
+            foreach (var argument in new[] { "-layout", path, "-" })
+            {
+                startInfo.ArgumentList.Add(argument);
+            }
+            using (var process = Process.Start(startInfo))
+            {
+                var text = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                File.Delete(path);
+                return text.Split('\n').Select(l => Regex.Replace(l.Trim(), @"\s+", "|")).Where(r => r != "").ToList();
+            }
         }
 
         [Fact]
-        public void ProjectDetailsExportGivesPdfAndLeavesFilledWorkbook()
+        public void ProjectDetailsExportGivesFilledPdf()
         {
             Seed();
-            Pdf(TestDb.Controller<ExportProjectController>("S001").ProjectDetailsExport("1"), "智慧园区_项目详情.pdf");
-            using (var stream = File.OpenRead(ImportData + "智慧园区_项目详情.xlsx"))
+            var rows = Pdf(TestDb.Controller<ExportProjectController>("S001").ProjectDetailsExport("1"), "智慧园区_项目详情.pdf");
+            Assert.Contains("项目名称|智慧园区|事业部|事业部一", rows);
+            Assert.Contains("终端客户|某某医院|客户城市|杭州市", rows);
+            Assert.Contains("客户层级|A级、重点|终端销售代表|销售甲", rows);
+            Assert.Contains("渠道商|渠道公司|渠道销售代表|渠道代表", rows);
+            Assert.Contains("目标金额|50万元|成功可能性|80%", rows);
+            Assert.Contains("项目阶段|M1-敲门|项目类型|医疗", rows);
+            Assert.Contains("合作模式|直销|项目人员|销售甲、销售乙", rows);
+            Assert.Contains("关键需求|门禁升级", rows);
+            // 无名称的阶段任务不写入；无备注、无人员的进度与无拜访人、无总结的拜访照常写入
+            var lists = rows.SkipWhile(r => r != "联系人").ToList();
+            Assert.Equal(new[]
             {
-                var rows = Rows(new XSSFWorkbook(stream).GetSheet("项目详情"));
-                Assert.Contains("项目名称|智慧园区|事业部|事业部一", rows);
-                Assert.Contains("终端客户|某某医院|客户城市|杭州市", rows);
-                Assert.Contains("客户层级|A级、重点|终端销售代表|销售甲", rows);
-                Assert.Contains("渠道商|渠道公司|渠道销售代表|渠道代表", rows);
-                Assert.Contains("目标金额|50万元|成功可能性|80%", rows);
-                Assert.Contains("项目阶段|M1-敲门|项目类型|医疗", rows);
-                Assert.Contains("合作模式|直销|项目人员|销售甲、销售乙", rows);
-                Assert.Contains("关键需求|门禁升级", rows);
-                var lists = rows.SkipWhile(r => r != "联系人").ToList();
-                Assert.Equal(new[]
-                {
-                    "联系人", "姓名|电话|职能", "王主任|13800000000|决策人",
-                    "阶段任务", "任务|是否完成|备注", "拜访院长|是|已完成", "提交方案|否",
-                    "项目进度", "日期|人员|任务|完成度|备注", "2026-03-01|销售甲|需求调研|50%|进展顺利",
-                    "拜访记录", "日期|拜访人|客户|拜访总结", "2026-03-05|销售甲|某某医院|初次拜访"
-                }, lists);
-            }
+                "联系人", "姓名|电话|职能", "王主任|13800000000|决策人",
+                "阶段任务", "任务|是否完成|备注", "拜访院长|是|已完成", "提交方案|否",
+                "项目进度", "日期|人员|任务|完成度|备注", "2026-03-01|销售甲|需求调研|50%|进展顺利", "2026-03-02|方案评审|80%",
+                "拜访记录", "日期|拜访人|客户|拜访总结", "2026-03-05|销售甲|某某医院|初次拜访", "2026-03-06|某某医院"
+            }, lists);
         }
 
         [Fact]
@@ -97,7 +114,7 @@ namespace Ralrolix.OS.WebApi.Tests
         {
             Seed();
             Pdf(TestDb.Controller<ExportProjectController>("S001").ProjectHistoryDetailsExport("1", "1"), "智慧园区M1阶段_详情.pdf");
-            Assert.False(File.Exists(ImportData + "智慧园区M1阶段_详情.xlsx"));
+            Assert.Empty(Directory.GetFiles(ImportData, "智慧园区M1阶段_详情*"));
         }
 
         [Fact]
@@ -107,12 +124,14 @@ namespace Ralrolix.OS.WebApi.Tests
         }
 
         [Fact]
-        public void ExportOfMissingProjectReturnsMessage()
+        public void ExportOfMissingProjectReturnsFailure()
         {
             Seed();
             var controller = TestDb.Controller<ExportProjectController>("S001");
-            Assert.Equal("Object reference not set to an instance of an object.", controller.ProjectDetailsExport("99"));
-            Assert.IsType<string>(controller.ProjectHistoryDetailsExport("abc", "1"));
+            var fail = Assert.IsType<ResultData>(controller.ProjectDetailsExport("99"));
+            Assert.Equal(500, fail.code);
+            Assert.Equal("Object reference not set to an instance of an object.", fail.message);
+            Assert.Equal(500, Assert.IsType<ResultData>(controller.ProjectHistoryDetailsExport("abc", "1")).code);
         }
 
         [Fact]

@@ -107,7 +107,7 @@ namespace Ralrolix.OS.WebApi.Tests
             var controller = TestDb.Controller<FunnelController>("A001");
             Assert.Equal("[\"华东大区\"]", Json(controller.GetPersonRoles("S001")));
             Assert.Equal("[\"华东大区\",\"华南大区\",\"华北大区\"]", Json(controller.GetPersonRoles(null)));
-            Assert.IsType<string>(controller.GetPersonRoles("X999"));
+            Assert.Equal(500, ((ResultData)controller.GetPersonRoles("X999")).code);
         }
 
         [Fact]
