@@ -69,14 +69,11 @@ namespace Ralrolix.OS.WebApi.Tests
         {
             var file = Assert.IsType<FileStreamResult>(result);
             Assert.Equal(fileName, file.FileDownloadName);
+            var bytes = ((MemoryStream)file.FileStream).ToArray();
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
-            File.WriteAllBytes(path, ((MemoryStream)file.FileStream).ToArray());
-            var startInfo = new ProcessStartInfo("pdftotext") { RedirectStandardOutput = true };
-            foreach (var argument in new[] { "-layout", path, "-" })
-            {
-                startInfo.ArgumentList.Add(argument);
-            }
-            using (var process = Process.Start(startInfo))
+            File.WriteAllBytes(path, bytes);
+            using (var process = Process.Start(new ProcessStartInfo("pdftotext", new[] { "-layout", path, "-" }) { RedirectStandardOutput = true }))
             {
                 var text = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
