@@ -103,7 +103,7 @@ namespace Ralrolix.OS.WebApi
                 LogHelper.WriteLog("66", "OP");
 
                 //进度
-                var ListData32 = sqlDb.Queryable<PR_ProjectProgressChart, ZENDARIX.Project.Dtos.OR_Person>(
+                var progressList = sqlDb.Queryable<PR_ProjectProgressChart, ZENDARIX.Project.Dtos.OR_Person>(
                     (s, p) => new JoinQueryInfos(JoinType.Left, s.IdPerson == p.Id))
                     .Where((s, p) => s.IdProject == idd)
                     .Select((s, p) => new Item3
@@ -136,22 +136,22 @@ namespace Ralrolix.OS.WebApi
 
                 #endregion
 
-                var projectTypeDesc = sqlDb.Queryable<ZENDARIX.Project.Dtos.BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0m;
+                var projectTypeId = sqlDb.Queryable<ZENDARIX.Project.Dtos.BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0m;
 
                 #region 表3
 
-                var IdList = sqlDb.Queryable<DV_StageTask>().Where(w => w.BuId == data.BuId && w.IdType == projectTypeDesc && w.IdStage == data.IdStage).Select(s => s.Id).ToList();
-                var ListData22 = new List<Item2>();
-                var ListData3 = sqlDb.Queryable<DV_StageTask>().ToList();
-                var ListData2 = sqlDb.Queryable<PR_ProjectTask>().Where(f => f.IdProject == idd && f.IdStage == data.IdStage).ToList();
+                var IdList = sqlDb.Queryable<DV_StageTask>().Where(w => w.BuId == data.BuId && w.IdType == projectTypeId && w.IdStage == data.IdStage).Select(s => s.Id).ToList();
+                var taskList = new List<Item2>();
+                var stageTasks = sqlDb.Queryable<DV_StageTask>().ToList();
+                var projectTasks = sqlDb.Queryable<PR_ProjectTask>().Where(f => f.IdProject == idd && f.IdStage == data.IdStage).ToList();
 
                 foreach (var item in IdList)
                 {
-                    var task = ListData3.FirstOrDefault(f => f.Id == item)?.Task;
-                    var isFinish = ListData2.FirstOrDefault(f => f.IdTask == item)?.IsFinish ?? false ? "是" : "否";
-                    var memo2 = ListData2.FirstOrDefault(f => f.IdTask == item)?.Memo ?? "";
+                    var task = stageTasks.FirstOrDefault(f => f.Id == item)?.Task;
+                    var isFinish = projectTasks.FirstOrDefault(f => f.IdTask == item)?.IsFinish ?? false ? "是" : "否";
+                    var memo2 = projectTasks.FirstOrDefault(f => f.IdTask == item)?.Memo ?? "";
 
-                    ListData22.Add(new Item2
+                    taskList.Add(new Item2
                     {
                         taskName = task,
                         isFinish = isFinish,
@@ -193,8 +193,8 @@ namespace Ralrolix.OS.WebApi
                     //失败原因
 
                     ListData1 = ListData1,
-                    ListData2 = ListData22,
-                    ListData3 = ListData32,
+                    ListData2 = taskList,
+                    ListData3 = progressList,
                     ListData4 = ListData4
                 };
 
@@ -214,16 +214,16 @@ namespace Ralrolix.OS.WebApi
                 var localFileName = ToLocalFileName(data.ProjectName + "_项目详情");
                 var fullFileNameXLS = pathIm + "/" + localFileName + ".xlsx";
 
-                var act = new FileStream(fullFileNameXLS, FileMode.Create);
-                BinaryWriter bw = new BinaryWriter(act);
+                var fileStream = new FileStream(fullFileNameXLS, FileMode.Create);
+                BinaryWriter bw = new BinaryWriter(fileStream);
                 bw.Write(excelFile.ToArray());
-                act.Close();
+                fileStream.Close();
                 excelFile.Close();
 
                 #region pdf
 
-                var fullFileNameXLS2 = pathIm + "/" + localFileName + ".pdf";
-                var convertResult = ToPDF.XLSConvertToPDF_New(fullFileNameXLS, fullFileNameXLS2);
+                var fullFileNamePDF = pathIm + "/" + localFileName + ".pdf";
+                var convertResult = ToPDF.XLSConvertToPDF_New(fullFileNameXLS, fullFileNamePDF);
                 if (convertResult == "true")
                 {
                     System.IO.File.Delete(fullFileNameXLS);
@@ -233,8 +233,8 @@ namespace Ralrolix.OS.WebApi
                     throw new Exception(convertResult);
                 }
 
-                var pdfFile = ToPDF.File_to_MemoryStream(fullFileNameXLS2);
-                System.IO.File.Delete(fullFileNameXLS2);
+                var pdfFile = ToPDF.File_to_MemoryStream(fullFileNamePDF);
+                System.IO.File.Delete(fullFileNamePDF);
 
                 return File(pdfFile, "application/octet-stream", $"{ data.ProjectName }_项目详情.pdf");
 
@@ -312,7 +312,7 @@ namespace Ralrolix.OS.WebApi
                 LogHelper.WriteLog("66", "OP");
 
                 //进度
-                var ListData32 = sqlDb.Queryable<PR_ProjectProgressChartHistory, ZENDARIX.Project.Dtos.OR_Person>(
+                var progressList = sqlDb.Queryable<PR_ProjectProgressChartHistory, ZENDARIX.Project.Dtos.OR_Person>(
                     (s, p) => new JoinQueryInfos(JoinType.Left, s.IdPerson == p.Id))
                     .Where((s, p) => s.IdProjectHistory == data.Id)
                     .Select((s, p) => new Item3
@@ -345,22 +345,22 @@ namespace Ralrolix.OS.WebApi
 
                 #endregion
 
-                var projectTypeDesc = sqlDb.Queryable<ZENDARIX.Project.Dtos.BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0m;
+                var projectTypeId = sqlDb.Queryable<ZENDARIX.Project.Dtos.BA_SysEnType>().First(w => w.Name == "项目" && w.Describe == "客户类型")?.Id ?? 0m;
 
                 #region 表3
 
-                var IdList = sqlDb.Queryable<DV_StageTask>().Where(w => w.BuId == data.BuId && w.IdType == projectTypeDesc && w.IdStage == data.IdStage).Select(s => s.Id).ToList();
-                var ListData22 = new List<Item2>();
-                var ListData3 = sqlDb.Queryable<DV_StageTask>().ToList();
-                var ListData2 = sqlDb.Queryable<PR_ProjectTask>().Where(w => w.IdProject == idd && w.IdStage == data.IdStage).ToList();
+                var IdList = sqlDb.Queryable<DV_StageTask>().Where(w => w.BuId == data.BuId && w.IdType == projectTypeId && w.IdStage == data.IdStage).Select(s => s.Id).ToList();
+                var taskList = new List<Item2>();
+                var stageTasks = sqlDb.Queryable<DV_StageTask>().ToList();
+                var projectTasks = sqlDb.Queryable<PR_ProjectTask>().Where(w => w.IdProject == idd && w.IdStage == data.IdStage).ToList();
 
                 foreach (var item in IdList)
                 {
-                    var task = ListData3.FirstOrDefault(f => f.Id == item)?.Task;
-                    var isFinish = ListData2.FirstOrDefault(f => f.IdTask == item)?.IsFinish ?? false ? "是" : "否";
-                    var memo2 = ListData2.FirstOrDefault(f => f.IdTask == item)?.Memo ?? "";
+                    var task = stageTasks.FirstOrDefault(f => f.Id == item)?.Task;
+                    var isFinish = projectTasks.FirstOrDefault(f => f.IdTask == item)?.IsFinish ?? false ? "是" : "否";
+                    var memo2 = projectTasks.FirstOrDefault(f => f.IdTask == item)?.Memo ?? "";
 
-                    ListData22.Add(new Item2
+                    taskList.Add(new Item2
                     {
                         taskName = task,
                         isFinish = isFinish,
@@ -407,8 +407,8 @@ namespace Ralrolix.OS.WebApi
                     //失败原因
 
                     ListData1 = ListData1,
-                    ListData2 = ListData22,
-                    ListData3 = ListData32,
+                    ListData2 = taskList,
+                    ListData3 = progressList,
                     ListData4 = ListData4
                 };
 
@@ -430,16 +430,16 @@ namespace Ralrolix.OS.WebApi
                 var localFileName = ToLocalFileName(fileName);
                 var fullFileNameXLS = pathIm + "/" + localFileName + ".xlsx";
 
-                var act = new FileStream(fullFileNameXLS, FileMode.Create);
-                BinaryWriter bw = new BinaryWriter(act);
+                var fileStream = new FileStream(fullFileNameXLS, FileMode.Create);
+                BinaryWriter bw = new BinaryWriter(fileStream);
                 bw.Write(excelFile.ToArray());
-                act.Close();
+                fileStream.Close();
                 excelFile.Close();
 
                 #region pdf
 
-                var fullFileNameXLS2 = pathIm + "/" + localFileName + ".pdf";
-                var convertResult = ToPDF.XLSConvertToPDF_New(fullFileNameXLS, fullFileNameXLS2);
+                var fullFileNamePDF = pathIm + "/" + localFileName + ".pdf";
+                var convertResult = ToPDF.XLSConvertToPDF_New(fullFileNameXLS, fullFileNamePDF);
                 if (convertResult == "true")
                 {
                     System.IO.File.Delete(fullFileNameXLS);
@@ -449,8 +449,8 @@ namespace Ralrolix.OS.WebApi
                     throw new Exception(convertResult);
                 }
 
-                var pdfFile = ToPDF.File_to_MemoryStream(fullFileNameXLS2);
-                System.IO.File.Delete(fullFileNameXLS2);
+                var pdfFile = ToPDF.File_to_MemoryStream(fullFileNamePDF);
+                System.IO.File.Delete(fullFileNamePDF);
 
                 return File(pdfFile, "application/octet-stream", fileName + ".pdf");
 
