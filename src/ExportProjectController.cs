@@ -34,7 +34,7 @@ namespace Ralrolix.OS.WebApi
         [Route("ProjectTest")]
         public object ProjectTest()
         {
-            string str2 = ToPDF.XLSConvertToPDF_New("", "");
+            ToPDF.XLSConvertToPDF_New("", "");
 
 
             return "true";
