@@ -235,12 +235,12 @@ namespace Ralrolix.OS.WebApi
 
                 #endregion
                 //大区
-                List<decimal> ArearPersonidList = new List<decimal>();
+                List<decimal> areaPersonIdList = new List<decimal>();
                 #region 大区
                 if (req.AreaList != null && req.AreaList.Count > 0)
                 {                    
                     var useridlist = db.Queryable<OR_PersonExtension>().Where(x=>req.AreaList.Contains(x.SalesArea)).Distinct().Select(x => x.UserId).ToList();
-                    ArearPersonidList = personlist.Where(x => useridlist.Contains(x.PsnNum)).Select(x => x.Id).ToList(); //人员
+                    areaPersonIdList = personlist.Where(x => useridlist.Contains(x.PsnNum)).Select(x => x.Id).ToList(); //人员
                 }
                 #endregion
                 //省份
@@ -264,7 +264,7 @@ namespace Ralrolix.OS.WebApi
                 #region 潜在终端个数
                 var listCus = customerlist.Where(x => x.CustomerTypeId == 88)
                      .WhereIF((idPersonList_bu.Count > 0), x => idPersonList_bu.Contains(Convert.ToDecimal(x.IdCreater)))
-                      .WhereIF((ArearPersonidList.Count > 0), x => ArearPersonidList.Contains(Convert.ToDecimal(x.IdCreater)))
+                      .WhereIF((areaPersonIdList.Count > 0), x => areaPersonIdList.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF((idPersonList_pro.Count > 0), x => idPersonList_pro.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF(req.PersonIdlist != null && req.PersonIdlist.Count > 0, x => req.PersonIdlist.Contains(Convert.ToDecimal(x.IdCreater)));
                 #endregion
@@ -278,7 +278,7 @@ namespace Ralrolix.OS.WebApi
                 }
                 var visitlistres = visitlist.Where(x => x.IdVisitType == 88).Where(x => x.VisitState == 4).Where(x=> SqlFunc.ToDate(x.VisitTime) <= SqlFunc.ToDate(SqlFunc.MergeString(req.endtime," 23:59:59")))
                     .WhereIF((idPersonList_bu.Count > 0), x => idPersonList_bu.Contains(Convert.ToDecimal(x.IdCreater)))
-                      .WhereIF((ArearPersonidList.Count > 0), x => ArearPersonidList.Contains(Convert.ToDecimal(x.IdCreater)))
+                      .WhereIF((areaPersonIdList.Count > 0), x => areaPersonIdList.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF((idPersonList_pro.Count > 0), x => idPersonList_pro.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF(req.PersonIdlist != null && req.PersonIdlist.Count > 0, x => req.PersonIdlist.Contains(Convert.ToDecimal(x.IdCreater))).ToList();
                 var lastlist = visitlistres.Where(x => Convert.ToDateTime(x.VisitTime) >= Convert.ToDateTime(req.starttime+" 00:00:00")).Where(x => x.VisitResult != null && x.VisitResult != "" && !x.VisitResult.Contains("M0")).ToList();
@@ -339,12 +339,12 @@ namespace Ralrolix.OS.WebApi
 
                 #endregion
                 //大区
-                List<decimal> ArearPersonidList = new List<decimal>();
+                List<decimal> areaPersonIdList = new List<decimal>();
                 #region 大区
                 if (req.AreaList != null && req.AreaList.Count > 0)
                 {
                     var useridlist = db.Queryable<OR_PersonExtension>().Where(x => req.AreaList.Contains(x.SalesArea)).Distinct().Select(x => x.UserId).ToList();
-                    ArearPersonidList = personlist.Where(x => useridlist.Contains(x.PsnNum)).Select(x => x.Id).ToList(); //人员
+                    areaPersonIdList = personlist.Where(x => useridlist.Contains(x.PsnNum)).Select(x => x.Id).ToList(); //人员
                 }
                 #endregion
                 //省份
@@ -368,7 +368,7 @@ namespace Ralrolix.OS.WebApi
                 #region 潜在渠道个数
                 var listCus = customerlist.Where(x => x.CustomerTypeId == 87 || x.CustomerTypeId == 86)
                      .WhereIF((idPersonList_bu.Count > 0), x => idPersonList_bu.Contains(Convert.ToDecimal(x.IdCreater)))
-                      .WhereIF((ArearPersonidList.Count > 0), x => ArearPersonidList.Contains(Convert.ToDecimal(x.IdCreater)))
+                      .WhereIF((areaPersonIdList.Count > 0), x => areaPersonIdList.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF((idPersonList_pro.Count > 0), x => idPersonList_pro.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF(req.PersonIdlist != null && req.PersonIdlist.Count > 0, x => req.PersonIdlist.Contains(Convert.ToDecimal(x.IdCreater)));
                 #endregion
@@ -382,7 +382,7 @@ namespace Ralrolix.OS.WebApi
                 }
                 var visitlistres = visitlist.Where(x => x.IdVisitType == 87).Where(x => x.VisitState == 4).Where(d => SqlFunc.ToDate(d.VisitTime) <= SqlFunc.ToDate(SqlFunc.MergeString(req.endtime, " 23:59:59")))
                     .WhereIF((idPersonList_bu.Count > 0), x => idPersonList_bu.Contains(Convert.ToDecimal(x.IdCreater)))
-                      .WhereIF((ArearPersonidList.Count > 0), x => ArearPersonidList.Contains(Convert.ToDecimal(x.IdCreater)))
+                      .WhereIF((areaPersonIdList.Count > 0), x => areaPersonIdList.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF((idPersonList_pro.Count > 0), x => idPersonList_pro.Contains(Convert.ToDecimal(x.IdCreater)))
                      .WhereIF(req.PersonIdlist != null && req.PersonIdlist.Count > 0, x => req.PersonIdlist.Contains(Convert.ToDecimal(x.IdCreater))).ToList();
                 var lastlist = visitlistres.Where(x => Convert.ToDateTime(x.VisitTime) >= Convert.ToDateTime(req.starttime+ " 00:00:00")).Where(x => x.VisitResult != null && x.VisitResult != "" && !x.VisitResult.Contains("M0")).ToList();
